@@ -1676,6 +1676,14 @@ namespace WebAPIClientCommunication
       }
     }
 
+    protected virtual Dispatcher CurrentAppDispatcher
+    {
+      get
+      {
+        return Application.Current.Dispatcher;
+      }
+    }
+
 
         public Version APIVersion
         {
