@@ -175,8 +175,8 @@ public static class StandInServer
         secured.MapPut(prefix, async (HttpContext http) =>
         {
             var records = recordsOf(http);
-            var file = await ReadFileAsync(http, "recordFile");
             if (records == null) return Results.NotFound();
+            var file = await ReadFileAsync(http, "recordFile");
             if (file == null) return Results.BadRequest();
             records.GetOrAdd(Path.GetFileNameWithoutExtension(file.Value.Name), _ => new StoredRecord()).File = file.Value.Content;
             return Results.Ok();
@@ -190,8 +190,8 @@ public static class StandInServer
         secured.MapPut(prefix + "/{rid}/pdfreport", async (string rid, HttpContext http) =>
         {
             var record = Find(http, rid);
-            var file = await ReadFileAsync(http, "reportFile");
             if (record == null) return Results.NotFound();
+            var file = await ReadFileAsync(http, "reportFile");
             if (file == null) return Results.BadRequest();
             record.Report = file.Value.Content;
             return Results.Ok();
