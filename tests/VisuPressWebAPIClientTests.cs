@@ -16,6 +16,13 @@ public class PressureRecord : MatrixSensorDataRecordBase
     public int[] Values { get; set; }
 }
 
+// Shows the data client's own timeout, which a long record transfer must not outlast.
+class DataClientTimeoutProbe : VisuPressWebAPIClient
+{
+    public DataClientTimeoutProbe(string serverHostAddress) : base(serverHostAddress, "/api") { }
+    public TimeSpan DataClientTimeout => WebAPIDataBaseClient.Timeout;
+}
+
 // Every test runs VisuPressWebAPIClient against its own stand-in server (stubs/) on a free 127.0.0.1 port.
 public class VisuPressWebAPIClientTests : IAsyncLifetime
 {
@@ -124,6 +131,7 @@ public class VisuPressWebAPIClientTests : IAsyncLifetime
 
         Assert.True(await client.Http_DeleteCustomerRecordAsync("c1", "r1"));
         Assert.Equal("r2", Assert.Single(await client.Http_GetCustomerRecordListAsync("c1")).RecordId);
+        Assert.Equal(client.TIMEOUT_LONGTERM_OPERATIONS, new DataClientTimeoutProbe(server.Urls.First()).DataClientTimeout);
     }
 
     [Fact]

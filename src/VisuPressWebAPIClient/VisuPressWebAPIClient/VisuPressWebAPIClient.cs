@@ -48,6 +48,7 @@ namespace WebAPIClientCommunication
       WebAPIDataBaseClient.DefaultRequestHeaders.Accept.Clear();
       WebAPIDataBaseClient.DefaultRequestHeaders.Accept.Add(
           new MediaTypeWithQualityHeaderValue("application/json"));
+      WebAPIDataBaseClient.Timeout = TIMEOUT_LONGTERM_OPERATIONS;
 
       WebAPIPrefix = apiPrefix;
 
@@ -348,7 +349,7 @@ namespace WebAPIClientCommunication
             encoder.Frames.Add(BitmapFrame.Create(image));
             encoder.Save(stream);
 
-            using (HttpContent httpContent = new StreamContent(new MemoryStream(stream.GetBuffer())))
+            using (HttpContent httpContent = new StreamContent(new MemoryStream(stream.ToArray())))
             {
               form.Add(httpContent, "imageFile", uploadName);
 
