@@ -1452,7 +1452,7 @@ namespace WebAPIClientCommunication
 
     public virtual async Task<List<UserModel>> Http_GetUserDataListAsync()
     {
-      List<UserModel> resultCustomerList = null;
+      List<UserModel> resultUserList = null;
       try
       {
         string resource = "/auth/userlist";
@@ -1461,7 +1461,7 @@ namespace WebAPIClientCommunication
         var response = await WebAPIDataBaseClient.GetAsync(requestUri);
         if (response.IsSuccessStatusCode)
         {
-          resultCustomerList = (await response.Content.ReadAsAsync<IEnumerable<UserModel>>())?.ToList();
+          resultUserList = (await response.Content.ReadAsAsync<IEnumerable<UserModel>>())?.ToList();
         }
       }
       catch (Exception ex)
@@ -1470,7 +1470,7 @@ namespace WebAPIClientCommunication
           "Http_GetUserDataListAsync() failed!", ex);
       }
 
-      return resultCustomerList;
+      return resultUserList;
     }
 
     public virtual async Task<Boolean> Http_PostUserDataAsync(UserModel newUserData)
@@ -1571,7 +1571,7 @@ namespace WebAPIClientCommunication
         return null;
       }
 
-      UserModel resultCustomer = null;
+      UserModel resultUser = null;
       try
       {
         string resource = "/auth/userdata/" + accountId;
@@ -1580,7 +1580,7 @@ namespace WebAPIClientCommunication
         var response = await WebAPIDataBaseClient.GetAsync(requestUri);
         if (response.IsSuccessStatusCode)
         {
-          resultCustomer = await response.Content.ReadAsAsync<UserModel>();
+          resultUser = await response.Content.ReadAsAsync<UserModel>();
         }
       }
       catch (Exception ex)
@@ -1588,7 +1588,7 @@ namespace WebAPIClientCommunication
         await Logger.LogExceptionAsync(
           "Http_GetUserDataAsync() failed!", ex);
       }
-      return resultCustomer;
+      return resultUser;
     }
     
 
